@@ -213,7 +213,7 @@ namespace LanviDex
 
             if (result == true)
             {
-                LanviDex.Text = System.IO.Path.GetFileName(openFileDlg.FileName);
+                TextBlock_Set.Text = System.IO.Path.GetFileName(openFileDlg.FileName);
                 Environment.ExitCode = SetBIOS(openFileDlg.FileName);
                 TextBlock_Status.Text = "done";
                 Application.Current.Shutdown(Environment.ExitCode);
@@ -291,7 +291,7 @@ namespace LanviDex
                     KeyDecrypted = rsa.Decrypt(KeyEncrypted, false);
 
                     transform = RMCrypto.CreateDecryptor(KeyDecrypted, IV);
-                    LanviDex.Text = "Decrypting file...";
+                    TextBlock_Status.Text = "Decrypting file...";
                     using (FileStream outFs = new FileStream(newFile, FileMode.Create))
                     {
                         int i = 0;
