@@ -23,13 +23,13 @@ namespace LanviDex
                     if (parameter.Length != 2)
                     {
                         ShowHelp();
-                        break;
+                        return;
                     }
                     string paraAction = parameter.Substring(1, 1);
                     if (paraAction != "f" && paraAction != "c" && paraAction != "p" && paraAction != "e" && paraAction != "h" && paraAction != "r")
                     {
                         ShowHelp();
-                        break;
+                        return;
                     }
                     if (paraAction == "f")
                     {

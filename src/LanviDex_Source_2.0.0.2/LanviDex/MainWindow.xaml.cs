@@ -149,6 +149,7 @@ namespace LanviDex
             {
                 MessageBox.Show("This tool only supports Privobex device", "Error");
                 Application.Current.Shutdown(1);
+                return;
             }
 
             // 依據參數執行動作
