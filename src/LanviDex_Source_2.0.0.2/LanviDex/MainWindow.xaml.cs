@@ -554,6 +554,7 @@ namespace LanviDex
                         {
                             Console.WriteLine(er.ToString());
                         }
+                        throw new Exception(string.Join("\r\n", PowerShellInstance.Streams.Error));
                     }
                     else
                     {
@@ -573,6 +574,7 @@ namespace LanviDex
             catch (Exception exception)
             {
                 Console.WriteLine(exception.ToString());
+                throw;
             }
             script = script_p2;
             return script;
