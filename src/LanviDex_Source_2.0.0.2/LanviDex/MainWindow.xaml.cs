@@ -265,7 +265,6 @@ namespace LanviDex
                 {
 
                     inFs.Seek(0, SeekOrigin.Begin);
-                    inFs.Seek(0, SeekOrigin.Begin);
                     inFs.Read(LenK, 0, 3);
                     inFs.Seek(4, SeekOrigin.Begin);
                     inFs.Read(LenIV, 0, 3);
@@ -296,7 +295,6 @@ namespace LanviDex
                     using (FileStream outFs = new FileStream(newFile, FileMode.Create))
                     {
                         int i = 0;
-                        int readLen = 0;
                         int blockSizeBytes = RMCrypto.BlockSize / 8;
                         byte[] buffer = new byte[blockSizeBytes];
 
@@ -307,7 +305,6 @@ namespace LanviDex
                             do
                             {
                                 i = inFs.Read(buffer, 0, blockSizeBytes);
-                                readLen += i;
                                 outStreamDecrypted.Write(buffer, 0, i);
 
                             } while (i > 0);
@@ -464,15 +461,10 @@ namespace LanviDex
 
             //Set key and IV lengths
 
-            byte[] LKey = new byte[4];
-            byte[] LIV = new byte[4];
-
             int lKey = KeyEncrypted.Length;
-            LKey = BitConverter.GetBytes(lKey);
+            byte[] LKey = BitConverter.GetBytes(lKey);
             int lIV = RMCrypto.IV.Length;
-            LIV = BitConverter.GetBytes(lIV);
-
-            int startFileName = inFile.LastIndexOf(@"\");   // Get the start postion of file name
+            byte[] LIV = BitConverter.GetBytes(lIV);
 
             string outFile = scriptTitle + ".enc";
 
@@ -488,20 +480,16 @@ namespace LanviDex
                 using (CryptoStream outStreamEncrypted = new CryptoStream(outFs, transform, CryptoStreamMode.Write))
                 {
                     //Now write the cipher text using the CryptoStream
-                    int bufferLen = 0;
                     int bytesRead = 0;
                     int blockSizeBytes = RMCrypto.BlockSize / 8;
                     byte[] inBlock = new byte[blockSizeBytes];
-                    int i = 0;
                     using (FileStream inFs = new FileStream(inFile, FileMode.Open))
                     {
                         // Read from the input file, then encrypt and write to the output file.
                         while (true)
                         {
                             bytesRead = inFs.Read(inBlock, 0, blockSizeBytes);
-                            bufferLen = bufferLen + bytesRead;
                             outStreamEncrypted.Write(inBlock, 0, bytesRead);
-                            i = i + blockSizeBytes;
                             if (bytesRead <= 0)
                                 break;
                         }
