@@ -513,9 +513,7 @@ namespace LanviDex
         //to generate string of current BIOS setting
         private string GenCurrentBIOSSetting(string password)
         {
-            ItemBIOS item = new ItemBIOS();
             string bios = "";
-            string script = "";
             string script_p2 = "";
             try
             {
@@ -527,7 +525,7 @@ namespace LanviDex
                      "$a.Set_PrivobexBIOSConfigMode('" + EscapeSingleQuotes(password) + ",SetStart')" + "\r\n" +
                      "$a = Get-WMIObject -class " + "\"" + "Set_PrivobexBIOSSettings" + "\"" + " -Namespace root\\WMI" + "\r\n";
 
-                foreach (PropertyInfo info in item.GetType().GetProperties())
+                foreach (PropertyInfo info in typeof(ItemBIOS).GetProperties())
                 {
 
                     bios = bios + "$v=$a.Query_PrivobexBIOSSettings(\"" + info.Name + "\").DataOut;write-output(\"" + info.Name + ":$v\")\r\n";
@@ -564,8 +562,7 @@ namespace LanviDex
                 Console.WriteLine(exception.ToString());
                 throw;
             }
-            script = script_p2;
-            return script;
+            return script_p2;
         }
         #endregion
 
@@ -622,21 +619,21 @@ namespace LanviDex
         private void RadioButton_Checked(object sender, RoutedEventArgs e)
         {
             RadioButton rb = sender as RadioButton;
-            if (rb.Name.ToString() == "RadioButton_Set")    // Set
+            if (rb.Name == "RadioButton_Set")    // Set
             {
                 TextBlock_Status.Text = "selected Set BIOS Settings";
                 StackPanel_Set.Visibility = Visibility.Visible;
                 StackPanel_Copy.Visibility = Visibility.Collapsed;
                 StackPanel_Default.Visibility = Visibility.Collapsed;
             }
-            else if (rb.Name.ToString() == "RadioButton_Copy")
+            else if (rb.Name == "RadioButton_Copy")
             {
                 TextBlock_Status.Text = "selected Copy BIOS Settings";
                 StackPanel_Set.Visibility = Visibility.Collapsed;
                 StackPanel_Copy.Visibility = Visibility.Visible;
                 StackPanel_Default.Visibility = Visibility.Collapsed;
             }
-            else if (rb.Name.ToString() == "RadioButton_Default")
+            else if (rb.Name == "RadioButton_Default")
             {
                 TextBlock_Status.Text = "selected Load Default BIOS Settings";
                 StackPanel_Set.Visibility = Visibility.Collapsed;
