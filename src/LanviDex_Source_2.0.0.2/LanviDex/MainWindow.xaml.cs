@@ -513,27 +513,27 @@ namespace LanviDex
         //to generate string of current BIOS setting
         private string GenCurrentBIOSSetting(string password)
         {
-            string bios = "";
-            string script_p2 = "";
+            string queryScript = "";
+            string setScript = "";
             try
             {
-                bios = bios + "$a = Get-WMIObject -class " + "\"" + "Set_PrivobexBIOSConfigMode" + "\"" + " -Namespace root\\WMI" + "\r\n" +
+                queryScript = queryScript + "$a = Get-WMIObject -class " + "\"" + "Set_PrivobexBIOSConfigMode" + "\"" + " -Namespace root\\WMI" + "\r\n" +
                      "$a.Set_PrivobexBIOSConfigMode('" + EscapeSingleQuotes(password) + ",SetStart')" + "\r\n" +
                      "$a = Get-WMIObject -class " + "\"" + "Query_PrivobexBIOSSettings" + "\"" + " -Namespace root\\WMI" + "\r\n";
 
-                script_p2 = script_p2 + "$a = Get-WMIObject -class " + "\"" + "Set_PrivobexBIOSConfigMode" + "\"" + " -Namespace root\\WMI" + "\r\n" +
+                setScript = setScript + "$a = Get-WMIObject -class " + "\"" + "Set_PrivobexBIOSConfigMode" + "\"" + " -Namespace root\\WMI" + "\r\n" +
                      "$a.Set_PrivobexBIOSConfigMode('" + EscapeSingleQuotes(password) + ",SetStart')" + "\r\n" +
                      "$a = Get-WMIObject -class " + "\"" + "Set_PrivobexBIOSSettings" + "\"" + " -Namespace root\\WMI" + "\r\n";
 
                 foreach (PropertyInfo info in typeof(ItemBIOS).GetProperties())
                 {
 
-                    bios = bios + "$v=$a.Query_PrivobexBIOSSettings(\"" + info.Name + "\").DataOut;write-output(\"" + info.Name + ":$v\")\r\n";
+                    queryScript = queryScript + "$v=$a.Query_PrivobexBIOSSettings(\"" + info.Name + "\").DataOut;write-output(\"" + info.Name + ":$v\")\r\n";
                 }
                 using (PowerShell PowerShellInstance = PowerShell.Create())
                 {
                     PowerShellInstance.AddCommand("Set-ExecutionPolicy").AddParameter("Scope", "CurrentUser").AddParameter("ExecutionPolicy", "Unrestricted").Invoke();
-                    Collection<PSObject> PSOutput = PowerShellInstance.AddScript(bios).Invoke();
+                    Collection<PSObject> PSOutput = PowerShellInstance.AddScript(queryScript).Invoke();
                     if (PowerShellInstance.Streams.Error != null && PowerShellInstance.Streams.Error.Count > 0)
                     {
                         foreach (var er in PowerShellInstance.Streams.Error)
@@ -550,7 +550,7 @@ namespace LanviDex
                             {
                                 if (output.ToString().ToLower().IndexOf("not support") == -1 && output.ToString().IndexOf(":") > -1)
                                 {
-                                    script_p2 = script_p2 + "$a.Set_PrivobexBIOSSettings(\"" + output.ToString().Split(':')[0] + "," + output.ToString().Split(':')[1] + "\")" + "\r\n";
+                                    setScript = setScript + "$a.Set_PrivobexBIOSSettings(\"" + output.ToString().Split(':')[0] + "," + output.ToString().Split(':')[1] + "\")" + "\r\n";
                                 }
                             }
                         }
@@ -562,7 +562,7 @@ namespace LanviDex
                 Console.WriteLine(exception.ToString());
                 throw;
             }
-            return script_p2;
+            return setScript;
         }
         #endregion
 
