@@ -14,8 +14,8 @@ namespace LanviDex
             bool parameterSetFile = false;
             bool parameterPassword = false;
             bool help = false;
-            int Paras = 0;
-            for (int j = 0; (j != e.Args.Length); j = j + 1)
+            int actionCount = 0;
+            for (int j = 0; j < e.Args.Length; j++)
             {
                 string parameter = e.Args[j].ToLower();
                 if (parameter.Substring(0, 1) == "/" || parameter.Substring(0, 1) == "-")
@@ -33,13 +33,13 @@ namespace LanviDex
                     }
                     if (paraAction == "f")
                     {
-                        Paras = Paras + 1;
+                        actionCount = actionCount + 1;
                         actionPara.ToolAction = BIOSAction.Set;
                         parameterSetFile = true;
                     }
                     else if (paraAction == "c")
                     {
-                        Paras = Paras + 1;
+                        actionCount = actionCount + 1;
                         actionPara.ToolAction = BIOSAction.Copy;
                     }
                     else if (paraAction == "p")
@@ -57,7 +57,7 @@ namespace LanviDex
                     }
                     else if (paraAction == "r")
                     {
-                        Paras = Paras + 1;
+                        actionCount = actionCount + 1;
                         actionPara.ToolAction = BIOSAction.Default;
                     }
 
@@ -78,12 +78,12 @@ namespace LanviDex
                 ShowHelp();
                 return;
             }
-            if (Paras == 0)
+            if (actionCount == 0)
             {
                 // nothing parameter, default call ui
                 new MainWindow(actionPara);
             }
-            else if (Paras == 1)
+            else if (actionCount == 1)
             {
                 if (actionPara.ToolAction == BIOSAction.Set)
                 {
@@ -111,7 +111,7 @@ namespace LanviDex
                     ShowHelp();
                 }
             }
-            else if (Paras > 1)
+            else if (actionCount > 1)
             {
                 ShowHelp();
             }
